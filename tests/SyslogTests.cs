@@ -31,12 +31,13 @@ namespace Syslog.Tests
             {
                 Syslog syslog = new Syslog(new SenderUdp((IPEndPoint)receiver.Client.LocalEndPoint));
                 syslog.SendMessage(Level.Debug, Facility.Local7, "", "h\u00e9llo");
-                syslog.AppName = "app";
-                syslog.SendMessage(Level.Error, Facility.Mail, "ID7", "x");
+                syslog.AppName = "\u00e1pp";
+                syslog.SendMessage(Level.Error, Facility.Mail, "ID7");
 
                 int pid = Process.GetCurrentProcess().Id;
                 Assert.Matches(@"^<191>1 \d{4}-\d\d-\d\dT\d\d:\d\d:\d\d\.\d{6}[+-]\d\d:\d\d \S+ - " + pid + " - - h\u00e9llo$", Receive(receiver));
-                Assert.Matches(@"^<19>1 \S+ \S+ app " + pid + " ID7 - x$", Receive(receiver));
+                // The header is ASCII, and an empty body writes neither the space nor the body.
+                Assert.Matches(@"^<19>1 \S+ \S+ \?pp " + pid + " ID7 -$", Receive(receiver));
             }
         }
 
@@ -109,19 +110,6 @@ namespace Syslog.Tests
             timer.Stop();
 
             Assert.Equal("SysLog Send Error", title);
-        }
-
-        [Fact]
-        public void HeaderIsAsciiAndEmptyBodyIsLeftOut()
-        {
-            using (UdpClient receiver = Receiver())
-            {
-                Syslog syslog = new Syslog(new SenderUdp((IPEndPoint)receiver.Client.LocalEndPoint));
-                string raw = "";
-                syslog.SendMessage(Level.Notice, Facility.User, "", "", "h\u00f3st", "app", "1", ref raw);
-
-                Assert.EndsWith(" h?st app 1 - -", Receive(receiver));
-            }
         }
     }
 }
