@@ -35,7 +35,7 @@ namespace Syslog
         /// </summary>
         ~SenderUdp()
         {
-            client.Close();
+            client?.Close();
         }
 
         internal override void SendMessage(byte[] data)

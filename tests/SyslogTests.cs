@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -89,6 +91,10 @@ namespace Syslog.Tests
                 receiver.Receive(ref from);
                 Assert.Equal(local, from);
             }
+
+            // When binding throws, the constructor sets no client; finalizing such a sender must not throw.
+            object failed = FormatterServices.GetUninitializedObject(typeof(SenderUdp));
+            typeof(SenderUdp).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(failed, null);
         }
 
         [Fact]
