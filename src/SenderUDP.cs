@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace Syslog
 {
-    public class SenderUdp : Sender
+    public class SenderUdp : Sender, IDisposable
     {
         private UdpClient client;
 
@@ -31,11 +31,20 @@ namespace Syslog
         }
 
         /// <summary>
-        /// The socket is released only when the object is finalized.
+        /// The socket is released by Dispose, or else when the object is finalized.
         /// </summary>
         ~SenderUdp()
         {
             client?.Close();
+        }
+
+        /// <summary>
+        /// Releases the socket now, so its local port can be bound again.
+        /// </summary>
+        public void Dispose()
+        {
+            client.Close();
+            GC.SuppressFinalize(this);
         }
 
         internal override void SendMessage(byte[] data)
