@@ -64,11 +64,11 @@ namespace Syslog
             {
                 try
                 {
-                    hostname = Dns.GetHostEntry(Environment.UserDomainName).HostName;
+                    hostname = Dns.GetHostEntry(Environment.MachineName).HostName;
                 }
                 catch
                 {
-                    hostname = "testhost";
+                    hostname = Environment.MachineName;
                 }
             }
 
