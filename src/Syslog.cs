@@ -24,9 +24,9 @@ namespace Syslog
 
         private byte[] ConstructMessage(Level level, Facility facility, string messageID, string message)
         {
-            string r = "";
+            string rawMessage = "";
             // Empty strings make every field fall back to its default.
-            return ConstructMessage(level, facility, messageID , message, "", "", "", ref r);
+            return ConstructMessage(level, facility, messageID , message, "", "", "", ref rawMessage);
         }
 
         private byte[] ConstructMessage(Level level, Facility facility, string messageID, string message, string sHostname, string sAppName, string sProcId, ref string sRawMessage)
